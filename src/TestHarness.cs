@@ -360,8 +360,8 @@ namespace IngredientTracker
             yield return Capture("3_loose_bag");
 
             // Keep the icons of the ingredient and of the recipe it is used for.
-            SaveIcon(currentPrefab.ItemIcon, "ingredient_icon");
-            SaveIcon(craftableTarget.Results[0].RefItem.ItemIcon, "recipe_icon");
+            SaveIcon(currentPrefab.ItemIcon, m_dir, "ingredient_icon");
+            SaveIcon(craftableTarget.Results[0].RefItem.ItemIcon, m_dir, "recipe_icon");
 
             ui.HideMenu(CharacterUI.MenuScreens.LootNEquip, true);
             yield return WaitRealtime(0.5f);
@@ -427,7 +427,7 @@ namespace IngredientTracker
                     Log("no item named " + name);
                     continue;
                 }
-                SaveIcon(item.ItemIcon, name.Replace(' ', '_'));
+                SaveIcon(item.ItemIcon, m_dir, name.Replace(' ', '_'));
                 foreach (Recipe recipe in recipes.Values.Where(r =>
                     r.Results.Any(x => x.RefItem != null && x.RefItem.ItemID == item.ItemID)))
                 {
@@ -438,7 +438,7 @@ namespace IngredientTracker
             }
         }
 
-        private void SaveIcon(Sprite sprite, string name)
+        internal static void SaveIcon(Sprite sprite, string dir, string name)
         {
             Texture2D atlas = sprite.texture;
             // The sprite's atlas may not be readable from script, so it is copied into a temporary
@@ -455,7 +455,7 @@ namespace IngredientTracker
             icon.Apply();
             RenderTexture.active = previous;
             RenderTexture.ReleaseTemporary(rt);
-            File.WriteAllBytes(System.IO.Path.Combine(m_dir, name + ".png"), icon.EncodeToPNG());
+            File.WriteAllBytes(System.IO.Path.Combine(dir, name + ".png"), icon.EncodeToPNG());
             UnityEngine.Object.Destroy(icon);
             Log(string.Format("icon {0} {1}x{2} saved as {3}.png", sprite.name, r.width, r.height, name));
         }
