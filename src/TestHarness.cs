@@ -151,7 +151,7 @@ namespace IngredientTracker
         }
 
         /// <summary>The recipes listed in the menu, split by the separator into craftable and missing ingredients.</summary>
-        private static void Blocks(CraftingMenu menu, out System.Collections.Generic.List<Recipe> craftable, out System.Collections.Generic.List<Recipe> missing)
+        internal static void Blocks(CraftingMenu menu, out System.Collections.Generic.List<Recipe> craftable, out System.Collections.Generic.List<Recipe> missing)
         {
             craftable = new System.Collections.Generic.List<Recipe>();
             missing = new System.Collections.Generic.List<Recipe>();
