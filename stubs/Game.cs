@@ -289,7 +289,10 @@ public class CraftingMenu : MonoBehaviour
     private List<KeyValuePair<int, Recipe>> m_complexeRecipes = new List<KeyValuePair<int, Recipe>>();
     private List<RecipeDisplay> m_recipeDisplays = new List<RecipeDisplay>();
     private int m_lastRecipeIndex = -1;
+    // Set by the game as it crafts, which this stand-in doesn't; the plugin reads and clears it by name.
+#pragma warning disable CS0414
     private int m_lastCraftedRecipeIndex = -1;
+#pragma warning restore CS0414
     private Transform m_list;
     private Transform m_separator;
 
