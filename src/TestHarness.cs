@@ -211,7 +211,7 @@ namespace IngredientTracker
             return badge != null && badge.gameObject.activeInHierarchy && badge.Recipes.Count > 0;
         }
 
-        private static ItemDisplay DisplayOf(Character character, Item item)
+        internal static ItemDisplay DisplayOf(Character character, Item item)
         {
             // Only active displays are searched, so an item counts as displayed only when its menu
             // is open.

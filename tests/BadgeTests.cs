@@ -19,8 +19,6 @@ namespace Tests
 
         private static Sprite Icon(IngredientBadge badge) => badge.transform.Find("RecipeIcon").GetComponent<Image>().sprite;
 
-        private static ItemDisplay DisplayOf(Item item) => UI.GetComponentsInChildren<ItemDisplay>(false).First(d => d.RefItem == item);
-
         // A slot of the game's UI under that parent, showing the item.
         private static ItemDisplay Slot(Item item, Transform parent)
         {
@@ -44,7 +42,7 @@ namespace Tests
             bag.PreviousOwnerUID = previousOwner;
             Item cloth = Cloth(bag.Container);
             bag.ShowContent(Host.Player);
-            return Badge(DisplayOf(cloth)) != null;
+            return Badge(TestHarness.DisplayOf(Host.Player, cloth)) != null;
         }
 
         [Fact]
@@ -56,15 +54,15 @@ namespace Tests
             Item sword = Host.Make("Iron Sword");
             bag.Container.AddItem(sword);
             bag.ShowContent(Host.Player);
-            Assert.Null(Badge(DisplayOf(cloth)));
+            Assert.Null(Badge(TestHarness.DisplayOf(Host.Player, cloth)));
 
             Host.Player.CharacterUI.ShowMenu(CharacterUI.MenuScreens.CraftMenu);
             Host.Click(Host.Tick("Torch"));
-            Assert.Same(Host.Recipe("Torch").Results[0].RefItem.ItemIcon, Icon(Badge(DisplayOf(cloth))));
-            Assert.Null(Badge(DisplayOf(sword)));
+            Assert.Same(Host.Recipe("Torch").Results[0].RefItem.ItemIcon, Icon(Badge(TestHarness.DisplayOf(Host.Player, cloth))));
+            Assert.Null(Badge(TestHarness.DisplayOf(Host.Player, sword)));
 
             Host.Click(Host.Tick("Torch"));
-            Assert.Null(Badge(DisplayOf(cloth)));
+            Assert.Null(Badge(TestHarness.DisplayOf(Host.Player, cloth)));
             Host.Player.CharacterUI.HideMenu(CharacterUI.MenuScreens.CraftMenu, true);
             Host.Player.CharacterUI.HideMenu(CharacterUI.MenuScreens.LootNEquip, true);
         }
