@@ -111,14 +111,19 @@ namespace UnityEngine
             var raw = new MemoryStream();
             using (var z = new ZLibStream(raw, CompressionLevel.Optimal, true))
             {
+                // Each row starts with filter type 0.
+                var row = new byte[1 + 4 * tex.width];
                 for (int y = tex.height - 1; y >= 0; y--)
                 {
-                    z.WriteByte(0);
                     for (int x = 0; x < tex.width; x++)
                     {
                         Color c = tex.m_pixels[y * tex.width + x];
-                        foreach (float f in new[] { c.r, c.g, c.b, c.a }) z.WriteByte((byte)Math.Round(Mathf.Clamp01(f) * 255f));
+                        row[1 + 4 * x] = Byte(c.r);
+                        row[2 + 4 * x] = Byte(c.g);
+                        row[3 + 4 * x] = Byte(c.b);
+                        row[4 + 4 * x] = Byte(c.a);
                     }
+                    z.Write(row);
                 }
             }
             var png = new MemoryStream();
@@ -133,6 +138,8 @@ namespace UnityEngine
             Chunk(png, "IEND", new byte[0]);
             return png.ToArray();
         }
+
+        private static byte Byte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
 
         private static void Chunk(MemoryStream png, string type, byte[] data)
         {
