@@ -178,7 +178,7 @@ namespace IngredientTracker
 
             var badge = go.AddComponent<IngredientBadge>();
             badge.m_fitter = go.AddComponent<AspectRatioFitter>();
-            badge.m_fitter.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
+            badge.m_fitter.aspectMode = AspectRatioFitter.AspectMode.WidthControlsHeight;
 
             badge.m_recipeIcon = Child(go.transform, "RecipeIcon");
             badge.m_recipeIcon.preserveAspect = true;
@@ -237,7 +237,7 @@ namespace IngredientTracker
             float size = Plugin.BadgeSize.Value;
             var corner = Plugin.BadgeCorner.Value;
             bool right = corner == Corner.TopRight || corner == Corner.BottomRight;
-            // The badge's height is set by its anchors and the fitter makes the width follow, so
+            // The badge's width is set by its anchors and the fitter makes the height follow, so
             // both anchors share one y value; the pivot's y lines its edge up with that corner.
             // With size 0.33 on the right, x runs from 0.67 to 1.
             float top = corner == Corner.TopLeft || corner == Corner.TopRight ? 1f : 0f;

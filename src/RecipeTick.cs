@@ -39,8 +39,8 @@ namespace IngredientTracker
                 rect.offsetMin = rect.offsetMax = Vector2.zero;
 
                 var fitter = go.AddComponent<AspectRatioFitter>();
-                // Width follows height, so the box stays square at any row height.
-                fitter.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
+                // Height follows width, so the box stays square at any preview size.
+                fitter.aspectMode = AspectRatioFitter.AspectMode.WidthControlsHeight;
                 fitter.aspectRatio = 1f;
 
                 tick = go.AddComponent<RecipeTick>();

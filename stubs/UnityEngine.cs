@@ -185,11 +185,23 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin { get; set; }
-        public Vector2 anchorMax { get; set; }
-        public Vector2 offsetMin { get; set; }
-        public Vector2 offsetMax { get; set; }
+        // A new rect is 100 by 100 about its parent's centre, as in the editor.
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 offsetMin { get; set; } = new Vector2(-50f, -50f);
+        public Vector2 offsetMax { get; set; } = new Vector2(50f, 50f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        // The anchors' share of the parent rect's size plus the offsets; only the size is kept.
+        public Rect rect
+        {
+            get
+            {
+                Rect outer = parent is RectTransform p ? p.rect : default;
+                return new Rect(0f, 0f, outer.width * (anchorMax.x - anchorMin.x) + offsetMax.x - offsetMin.x,
+                    outer.height * (anchorMax.y - anchorMin.y) + offsetMax.y - offsetMin.y);
+            }
+        }
     }
 
     public static class Resources

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UI and event system: canvases, images and aspect fitters keep what is set on
-// them (no layout is run, nothing is drawn), and ExecuteEvents delivers pointer events to handlers.
+// Stand-in for Unity's UI and event system: canvases and images keep what is set on them (nothing is
+// drawn), aspect fitters size their rect each frame, and ExecuteEvents delivers pointer events.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -56,6 +56,25 @@ namespace UnityEngine.UI
 
         public AspectMode aspectMode { get; set; }
         public float aspectRatio { get; set; } = 1f;
+
+        // Each frame, as there is no layout pass: the other side is grown or shrunk about the pivot.
+        private void Update()
+        {
+            var rect = (RectTransform)transform;
+            Rect size = rect.rect;
+            if (aspectMode == AspectMode.HeightControlsWidth)
+            {
+                float grow = size.height * aspectRatio - size.width;
+                rect.offsetMin = new Vector2(rect.offsetMin.x - grow * rect.pivot.x, rect.offsetMin.y);
+                rect.offsetMax = new Vector2(rect.offsetMax.x + grow * (1f - rect.pivot.x), rect.offsetMax.y);
+            }
+            else if (aspectMode == AspectMode.WidthControlsHeight)
+            {
+                float grow = size.width / aspectRatio - size.height;
+                rect.offsetMin = new Vector2(rect.offsetMin.x, rect.offsetMin.y - grow * rect.pivot.y);
+                rect.offsetMax = new Vector2(rect.offsetMax.x, rect.offsetMax.y + grow * (1f - rect.pivot.y));
+            }
+        }
     }
 }
 

@@ -60,6 +60,11 @@ namespace Tests
             Host.Click(Host.Tick("Torch"));
             Assert.Same(Host.Recipe("Torch").Results[0].RefItem.ItemIcon, Icon(Badge(TestHarness.DisplayOf(Host.Player, cloth))));
             Assert.Null(Badge(TestHarness.DisplayOf(Host.Player, sword)));
+            // After a layout pass the badge is a square of its share of the icon, not nothing.
+            Engine.RunFrame();
+            Rect size = ((RectTransform)Badge(TestHarness.DisplayOf(Host.Player, cloth)).transform).rect;
+            Assert.True(size.width > 0f);
+            Assert.Equal(size.width, size.height, 3);
 
             Host.Click(Host.Tick("Torch"));
             Assert.Null(Badge(TestHarness.DisplayOf(Host.Player, cloth)));

@@ -39,6 +39,11 @@ namespace Tests
             Assert.Equal("Torch", Host.Order()[AccessTools.FieldRefAccess<CraftingMenu, int>("m_lastRecipeIndex")(Host.Menu)]);
             Assert.Equal(new[] { "recipe.203", "recipe.202" }, File.ReadAllLines(Host.TrackedFile));
             Assert.Same(Sprites.BoxTicked, Host.Tick("Torch").GetComponent<Image>().sprite);
+            // After a layout pass the box is a square, not nothing.
+            Engine.RunFrame();
+            Rect box = ((RectTransform)Host.Tick("Torch").transform).rect;
+            Assert.True(box.width > 0f);
+            Assert.Equal(box.width, box.height, 3);
 
             Host.Click(Host.Tick("Torch"));
             Assert.Equal("Bandages, Torch | Fishing Harpoon, Camp Stew", Blocks());
