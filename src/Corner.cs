@@ -1,7 +1,3 @@
-using System;
-using UnityEngine;
-using Object = UnityEngine.Object;
-
 namespace IngredientTracker
 {
     /// <summary>
