@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection.Emit;
 using HarmonyLib;
 using UnityEngine.UI;
 
@@ -33,8 +35,8 @@ namespace IngredientTracker
         /// <summary>
         /// Bound once so Toggle can rerun the sort without going through reflection on each click.
         /// </summary>
-        private static readonly System.Action<CraftingMenu> s_refreshAutoRecipe =
-            AccessTools.MethodDelegate<System.Action<CraftingMenu>>(
+        private static readonly Action<CraftingMenu> s_refreshAutoRecipe =
+            AccessTools.MethodDelegate<Action<CraftingMenu>>(
                 AccessTools.Method(typeof(CraftingMenu), "RefreshAutoRecipe"));
 
         // Character used to move the tracked recipes in front of the others.
@@ -68,7 +70,7 @@ namespace IngredientTracker
 
             foreach (var instruction in instructions)
             {
-                if (instruction.opcode == System.Reflection.Emit.OpCodes.Ldftn && Equals(instruction.operand, byName))
+                if (instruction.opcode == OpCodes.Ldftn && Equals(instruction.operand, byName))
                 {
                     instruction.operand = trackedFirst;
                     replaced++;
@@ -122,7 +124,7 @@ namespace IngredientTracker
                     tick.Show(recipes[i].Value, TrackedRecipes.IsTracked(character, recipes[i].Value));
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 Plugin.Log.LogError("recipe ticks: " + e);
             }

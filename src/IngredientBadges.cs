@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,7 +58,7 @@ namespace IngredientTracker
                     return;
                 }
 
-                System.Collections.Generic.List<Recipe> recipes = null;
+                List<Recipe> recipes = null;
                 var item = display.RefItem;
                 var character = display.LocalCharacter;
                 // Skills are shown through ItemDisplay too, but they are not ingredients.
@@ -82,7 +84,7 @@ namespace IngredientTracker
                 }
                 badge.Show(recipes);
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 Plugin.Log.LogError("ingredient badge: " + e);
             }
@@ -158,7 +160,7 @@ namespace IngredientTracker
         /// </summary>
         private const float CycleSeconds = 1.5f;
 
-        private readonly System.Collections.Generic.List<Recipe> m_recipes = new System.Collections.Generic.List<Recipe>();
+        private readonly List<Recipe> m_recipes = new List<Recipe>();
         private Image m_recipeIcon;
         private Image m_frame;
         private AspectRatioFitter m_fitter;
@@ -203,9 +205,9 @@ namespace IngredientTracker
             return image;
         }
 
-        public System.Collections.Generic.IReadOnlyList<Recipe> Recipes => m_recipes;
+        public IReadOnlyList<Recipe> Recipes => m_recipes;
 
-        public void Show(System.Collections.Generic.List<Recipe> recipes)
+        public void Show(List<Recipe> recipes)
         {
             m_recipes.Clear();
             if (recipes != null)

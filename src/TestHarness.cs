@@ -2,6 +2,7 @@ using BepInEx;
 using HarmonyLib;
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -15,10 +16,10 @@ namespace IngredientTracker
     /// </summary>
     public class TestHarness : MonoBehaviour
     {
-        private static readonly AccessTools.FieldRef<CraftingMenu, System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<int, Recipe>>> s_recipes =
-            AccessTools.FieldRefAccess<CraftingMenu, System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<int, Recipe>>>("m_complexeRecipes");
-        private static readonly AccessTools.FieldRef<CraftingMenu, System.Collections.Generic.List<RecipeDisplay>> s_displays =
-            AccessTools.FieldRefAccess<CraftingMenu, System.Collections.Generic.List<RecipeDisplay>>("m_recipeDisplays");
+        private static readonly AccessTools.FieldRef<CraftingMenu, List<KeyValuePair<int, Recipe>>> s_recipes =
+            AccessTools.FieldRefAccess<CraftingMenu, List<KeyValuePair<int, Recipe>>>("m_complexeRecipes");
+        private static readonly AccessTools.FieldRef<CraftingMenu, List<RecipeDisplay>> s_displays =
+            AccessTools.FieldRefAccess<CraftingMenu, List<RecipeDisplay>>("m_recipeDisplays");
         private static readonly AccessTools.FieldRef<CraftingMenu, int> s_selected =
             AccessTools.FieldRefAccess<CraftingMenu, int>("m_lastRecipeIndex");
 
@@ -67,7 +68,7 @@ namespace IngredientTracker
             // would miss the menus drawn this frame.
             yield return new WaitForEndOfFrame();
             Texture2D shot = ScreenCapture.CaptureScreenshotAsTexture();
-            string path = System.IO.Path.Combine(m_dir, name + ".png");
+            string path = Path.Combine(m_dir, name + ".png");
             File.WriteAllBytes(path, shot.EncodeToPNG());
             // The captured texture is not garbage collected like a plain object, so it is
             // destroyed once it has been written.
@@ -108,7 +109,7 @@ namespace IngredientTracker
             MenuManager.Instance.MasterCanvas.alpha = 1f;
             MenuManager.Instance.MasterCanvas.interactable = true;
 
-            m_dir = System.IO.Path.Combine(Paths.BepInExRootPath, "IngredientTrackerTest");
+            m_dir = Path.Combine(Paths.BepInExRootPath, "IngredientTrackerTest");
             Directory.CreateDirectory(m_dir);
             // Only old png files are removed, so each run's screenshots and icons replace the
             // previous ones while other files in the folder stay.
@@ -151,13 +152,13 @@ namespace IngredientTracker
         }
 
         /// <summary>The recipes listed in the menu, split by the separator into craftable and missing ingredients.</summary>
-        internal static void Blocks(CraftingMenu menu, out System.Collections.Generic.List<Recipe> craftable, out System.Collections.Generic.List<Recipe> missing)
+        internal static void Blocks(CraftingMenu menu, out List<Recipe> craftable, out List<Recipe> missing)
         {
-            craftable = new System.Collections.Generic.List<Recipe>();
-            missing = new System.Collections.Generic.List<Recipe>();
+            craftable = new List<Recipe>();
+            missing = new List<Recipe>();
             var recipes = s_recipes.Invoke(menu);
             var displays = s_displays.Invoke(menu);
-            var byRow = new System.Collections.Generic.Dictionary<Transform, Recipe>();
+            var byRow = new Dictionary<Transform, Recipe>();
             // The recipe list and the display list are paired by index, so the display at position
             // i shows recipe i; this assumes displays has at least as many entries as recipes, and
             // at least one entry for the parent lookup below.
@@ -183,7 +184,7 @@ namespace IngredientTracker
             }
         }
 
-        private static string Names(System.Collections.Generic.IEnumerable<Recipe> recipes)
+        private static string Names(IEnumerable<Recipe> recipes)
         {
             return string.Join(", ", recipes.Select(r => r.Name));
         }
@@ -195,7 +196,7 @@ namespace IngredientTracker
                 return ingredient.AddedIngredient;
             // Several prefabs can match a generic ingredient type; ordering by ItemID always picks
             // the same one, and water items are left out. Returns null when nothing matches.
-            var prefabs = (System.Collections.Generic.Dictionary<string, Item>)
+            var prefabs = (Dictionary<string, Item>)
                 AccessTools.Field(typeof(ResourcesPrefabManager), "ITEM_PREFABS").GetValue(null);
             return prefabs.Values
                 .Where(p => p != null && !(p is WaterItem) && ingredient.Match(p))
@@ -304,14 +305,14 @@ namespace IngredientTracker
                 "both recipes tracked");
             // The save file holds one line per ticked recipe, so exactly two lines are expected
             // after ticking two.
-            string file = System.IO.Path.Combine(Paths.ConfigPath, "IngredientTracker", character.UID.Value + ".txt");
+            string file = Path.Combine(Paths.ConfigPath, "IngredientTracker", character.UID.Value + ".txt");
             Check(File.Exists(file) && File.ReadAllLines(file).Length == 2, "tracked recipes saved to " + file);
 
             yield return Capture("2_crafting_ticked");
             ui.HideMenu(CharacterUI.MenuScreens.CraftMenu, true);
             yield return WaitRealtime(0.5f);
 
-            var prefabs = (System.Collections.Generic.Dictionary<string, Item>)
+            var prefabs = (Dictionary<string, Item>)
                 AccessTools.Field(typeof(ResourcesPrefabManager), "ITEM_PREFABS").GetValue(null);
             // Only owned DLC items are used, so the bag and weapon can be created in this game
             // install.
@@ -414,9 +415,9 @@ namespace IngredientTracker
             // absent or comes last.
             if (at < 0 || at + 1 >= args.Length)
                 return;
-            var prefabs = (System.Collections.Generic.Dictionary<string, Item>)
+            var prefabs = (Dictionary<string, Item>)
                 AccessTools.Field(typeof(ResourcesPrefabManager), "ITEM_PREFABS").GetValue(null);
-            var recipes = AccessTools.FieldRefAccess<RecipeManager, System.Collections.Generic.Dictionary<string, Recipe>>("m_recipes")
+            var recipes = AccessTools.FieldRefAccess<RecipeManager, Dictionary<string, Recipe>>("m_recipes")
                 .Invoke(RecipeManager.Instance);
             // Names are separated by semicolons, and spaces become underscores in file names.
             foreach (string name in args[at + 1].Split(';'))
@@ -455,7 +456,7 @@ namespace IngredientTracker
             icon.Apply();
             RenderTexture.active = previous;
             RenderTexture.ReleaseTemporary(rt);
-            File.WriteAllBytes(System.IO.Path.Combine(dir, name + ".png"), icon.EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(dir, name + ".png"), icon.EncodeToPNG());
             UnityEngine.Object.Destroy(icon);
             Log(string.Format("icon {0} {1}x{2} saved as {3}.png", sprite.name, r.width, r.height, name));
         }
