@@ -159,7 +159,7 @@ namespace IngredientTracker
                 displays[selected].SetHighlight(false);
             }
 
-            // ResetOrder only puts a display back where it was if it still knows where
+            // ResetRealSiblingIndex only puts a display back where it was if it still knows where
             // that was; a crafted item does not.
             int lastCrafted = s_lastCrafted(menu);
             // RealSiblingIndex of -1 means the display has no stored position to go back to.

@@ -8,7 +8,7 @@ internal static class Sprites
 {
     internal static readonly Color Gold = new Color(0.93f, 0.76f, 0.36f);
     private static readonly Color Ink = new Color(0.09f, 0.07f, 0.05f);
-    private static Sprite s_boxEmpty, s_boxTicked, s_badge;
+    private static Sprite s_boxEmpty, s_boxTicked, s_badgeFrame;
 
     // ============================================================ shapes
 
@@ -87,8 +87,8 @@ internal static class Sprites
         return Over(c, Ink, Mathf.Clamp01(2.4f - tick) * c.a);
     });
 
-    /// <summary>A 1px gold frame, nine-sliced, for the amount badge.</summary>
-    public static Sprite BadgeFrame => s_badge ??= Make(8, (x, y) =>
+    /// <summary>A 1px gold frame, nine-sliced, for the ingredient badge.</summary>
+    public static Sprite BadgeFrame => s_badgeFrame ??= Make(8, (x, y) =>
     {
         // Distance to the nearest texture edge; only the outermost pixel ring, under 1, becomes
         // gold, matching the 1px nine-slice border.

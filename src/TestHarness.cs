@@ -322,9 +322,9 @@ namespace IngredientTracker
                 .FirstOrDefault(w => !TrackedRecipes.UsingIngredient(character, w).Any() && w.GetIsDLCOwned()
                     && !w.Name.StartsWith("Test"));
             Item missingPrefab = Prefab(missingTarget.Ingredients[0]);
-            Item currentPrefab = Prefab(craftableTarget.Ingredients[0]);
+            Item craftablePrefab = Prefab(craftableTarget.Ingredients[0]);
             Log(string.Format("bag {0}, unrelated {1}, ingredients {2} / {3}", bagPrefab?.Name, unrelated?.Name,
-                missingPrefab?.Name, currentPrefab?.Name));
+                missingPrefab?.Name, craftablePrefab?.Name));
 
             // Two loot bags lying in the world, one on each side of the character so that only one of them is ever open.
             Bag lootBag = MakeBag(character, bagPrefab, 1.5f);
@@ -332,7 +332,7 @@ namespace IngredientTracker
             yield return WaitRealtime(0.5f);
 
             Item looseMissing = Put(lootBag, missingPrefab);
-            Item looseCurrent = Put(lootBag, currentPrefab);
+            Item looseCraftable = Put(lootBag, craftablePrefab);
             Item looseUnrelated = Put(lootBag, unrelated);
             yield return WaitRealtime(0.5f);
 
@@ -340,13 +340,13 @@ namespace IngredientTracker
             yield return WaitRealtime(1.5f);
 
             ItemDisplay missingDisplay = DisplayOf(character, looseMissing);
-            ItemDisplay currentDisplay = DisplayOf(character, looseCurrent);
+            ItemDisplay craftableDisplay = DisplayOf(character, looseCraftable);
             ItemDisplay unrelatedDisplay = DisplayOf(character, looseUnrelated);
-            Check(missingDisplay != null && currentDisplay != null && unrelatedDisplay != null, "loose bag's items displayed");
-            if (missingDisplay != null && currentDisplay != null && unrelatedDisplay != null)
+            Check(missingDisplay != null && craftableDisplay != null && unrelatedDisplay != null, "loose bag's items displayed");
+            if (missingDisplay != null && craftableDisplay != null && unrelatedDisplay != null)
             {
                 Check(Badged(missingDisplay), "loot " + looseMissing.Name + " badged");
-                Check(Badged(currentDisplay), "loot " + looseCurrent.Name + " badged");
+                Check(Badged(craftableDisplay), "loot " + looseCraftable.Name + " badged");
                 Check(!Badged(unrelatedDisplay), "loot " + looseUnrelated.Name + " not badged");
 
                 IngredientBadge badge = missingDisplay.GetComponentInChildren<IngredientBadge>(true);
@@ -361,7 +361,7 @@ namespace IngredientTracker
             yield return Capture("3_loose_bag");
 
             // Keep the icons of the ingredient and of the recipe it is used for.
-            SaveIcon(currentPrefab.ItemIcon, m_dir, "ingredient_icon");
+            SaveIcon(craftablePrefab.ItemIcon, m_dir, "ingredient_icon");
             SaveIcon(craftableTarget.Results[0].RefItem.ItemIcon, m_dir, "recipe_icon");
 
             ui.HideMenu(CharacterUI.MenuScreens.LootNEquip, true);
@@ -386,10 +386,10 @@ namespace IngredientTracker
             yield return WaitRealtime(1.5f);
 
             var onPlayer = ui.GetComponentsInChildren<ItemDisplay>(false)
-                .Where(d => d.RefItem != null && d.RefItem.ItemID == currentPrefab.ItemID && d.RefItem.IsChildToPlayer)
+                .Where(d => d.RefItem != null && d.RefItem.ItemID == craftablePrefab.ItemID && d.RefItem.IsChildToPlayer)
                 .ToList();
             Check(onPlayer.Count > 0 && onPlayer.All(d => !Badged(d)), string.Format("{0} in the inventory not badged ({1} displays)",
-                currentPrefab.Name, onPlayer.Count));
+                craftablePrefab.Name, onPlayer.Count));
 
             yield return Capture("4_inventory");
             ui.HideMenu(CharacterUI.MenuScreens.Inventory, true);
