@@ -174,7 +174,7 @@ namespace IngredientTracker
 
             // Backs the frame so a recipe icon that does not fill its square stands out.
             var background = go.GetComponent<Image>();
-            background.color = new Color(0.09f, 0.07f, 0.05f, 0.9f);
+            background.color = new Color(Sprites.Ink.r, Sprites.Ink.g, Sprites.Ink.b, 0.9f);
             background.raycastTarget = false;
 
             var badge = go.AddComponent<IngredientBadge>();

@@ -7,7 +7,7 @@ namespace IngredientTracker;
 internal static class Sprites
 {
     internal static readonly Color Gold = new Color(0.93f, 0.76f, 0.36f);
-    private static readonly Color Ink = new Color(0.09f, 0.07f, 0.05f);
+    internal static readonly Color Ink = new Color(0.09f, 0.07f, 0.05f);
     private static Sprite s_boxEmpty, s_boxTicked, s_badgeFrame;
 
     // ============================================================ shapes
