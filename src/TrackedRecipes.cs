@@ -1,3 +1,4 @@
+using BepInEx;
 using HarmonyLib;
 using System;
 using System.Collections.Generic;
@@ -25,7 +26,7 @@ namespace IngredientTracker
 
         private static string Folder
         {
-            get { return Path.Combine(BepInEx.Paths.ConfigPath, "IngredientTracker"); }
+            get { return Path.Combine(Paths.ConfigPath, "IngredientTracker"); }
         }
 
         private static List<string> For(Character character)
